@@ -1,0 +1,6 @@
+namespace TianYaCrawler
+{
+    class ContentDatas
+    {
+    }
+}
