@@ -9,7 +9,7 @@ using System.Data;
 
 namespace TianYaCrawler
 {
-    class Crawler
+    public class Crawler
     {
         /// <summary>
         /// 根据URL抓取网页源代码
@@ -125,6 +125,7 @@ namespace TianYaCrawler
                 contentRow["Author"] = Author;
                 contentRow["Date"] = Date;
                 contentRow["Content"] = Content;
+                resultDt.Rows.Add(contentRow);
             }
             return resultDt;
         }

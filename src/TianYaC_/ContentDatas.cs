@@ -1,6 +1,0 @@
-namespace TianYaCrawler
-{
-    class ContentDatas
-    {
-    }
-}
