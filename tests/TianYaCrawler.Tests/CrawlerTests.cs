@@ -58,7 +58,7 @@ namespace TianYaCrawler.Tests
         {
             List<String> posts = crawler.ContentList(crawler.SplitHtml(Page1));
             Assert.Equal(3, posts.Count);
-            Assert.StartsWith("<TABLE", posts[1]);
+            Assert.Equal(0, posts[1].LastIndexOf("<TABLE"));
             Assert.Contains("日期：2004-6-9 16:01:02</td></tr></table>\r\n", posts[1]);
             Assert.Contains("<p>第二楼：小李回帖。</p>", posts[1]);
             Assert.DoesNotContain("第三楼", posts[1]);
@@ -72,6 +72,7 @@ namespace TianYaCrawler.Tests
             Assert.Equal("老张", table.Rows[0]["Author"]);
             Assert.Equal("2004-6-9 15:42:26", table.Rows[0]["Date"]);
             Assert.Contains("<p>第一楼，<b>开帖</b>。</p>", (string)table.Rows[0]["Content"]);
+            Assert.DoesNotContain("<TABLE", (string)table.Rows[0]["Content"]);
             Assert.Equal("小李", table.Rows[1]["Author"]);
             Assert.Equal("2004-6-10 09:15:00", table.Rows[2]["Date"]);
         }
