@@ -108,12 +108,14 @@ namespace TianYaCrawler
                 r = new Regex("k>(.|\\s)+?<");
                 Match tempM = r.Match(contentHead);
                 String Author = tempM.Value;
-                Author = Author.Substring(2, Author.IndexOf("<") - 2);
+                if (Author.Length > 0)
+                    Author = Author.Substring(2, Author.IndexOf("<") - 2);
 
                 r = new Regex("日期：.+?</");
                 tempM = r.Match(contentHead);
                 String Date = tempM.Value;
-                Date = Date.Substring(3, Date.IndexOf("<") - 3);
+                if (Date.Length > 0)
+                    Date = Date.Substring(3, Date.IndexOf("<") - 3);
 
                 Match nextm = ms[i + 1];
                 String Content;

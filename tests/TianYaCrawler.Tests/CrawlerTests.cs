@@ -87,11 +87,18 @@ namespace TianYaCrawler.Tests
         }
 
         [Fact]
-        public void ContentDataList_HeadWithoutAuthorLinkGivesEmptyAuthor()
+        public void HeadWithoutAuthorOrDateGivesEmptyAuthorAndDate()
         {
-            List<ContentData> posts = crawler.ContentDataList("<TABLE><tr><td>日期：2004-6-9</td></tr></table>正文<TABLE></table><TABLE></table>");
+            string html = "<TABLE><tr><td>楼主</td></tr></table>正文<TABLE></table><TABLE></table>";
+            List<ContentData> posts = crawler.ContentDataList(html);
             Assert.Equal("", Assert.Single(posts).Author);
+            Assert.Equal("", posts[0].Date);
             Assert.Equal("正文", posts[0].Content);
+            DataTable table = crawler.GetDataTable(html);
+            Assert.Equal(1, table.Rows.Count);
+            Assert.Equal("", table.Rows[0]["Author"]);
+            Assert.Equal("", table.Rows[0]["Date"]);
+            Assert.Equal("正文", table.Rows[0]["Content"]);
         }
 
         [Fact]
